@@ -223,13 +223,15 @@ public static class ArchitectureRules
             var isCommand = ImplementsOpenInterface(type, typeof(ICommand<>)) ||
                             typeof(ICommand).IsAssignableFrom(type);
             var isQuery = ImplementsOpenInterface(type, typeof(IQuery<>));
+            // A generic request's reflection name carries an arity suffix ("CreateCommand`1").
+            var name = type.Name.Split('`')[0];
 
-            if (isCommand && !type.Name.EndsWith(COMMAND_SUFFIX, StringComparison.Ordinal))
+            if (isCommand && !name.EndsWith(COMMAND_SUFFIX, StringComparison.Ordinal))
             {
                 violations.Add(new ArchitectureRuleViolation(NAMING_RULE, type.FullName ?? type.Name, "Command names must end with 'Command'."));
             }
 
-            if (isQuery && !type.Name.EndsWith(QUERY_SUFFIX, StringComparison.Ordinal))
+            if (isQuery && !name.EndsWith(QUERY_SUFFIX, StringComparison.Ordinal))
             {
                 violations.Add(new ArchitectureRuleViolation(NAMING_RULE, type.FullName ?? type.Name, "Query names must end with 'Query'."));
             }
@@ -251,9 +253,10 @@ public static class ArchitectureRules
             {
                 foreach (var parameter in constructor.GetParameters())
                 {
-                    // Only the simple type name is matched, case-insensitively: IOrderRepository
-                    // and orderunitofwork match; IRepositoryReader does not.
-                    var dependencyName = parameter.ParameterType.Name;
+                    // Only the simple type name, less any generic arity suffix, is matched,
+                    // case-insensitively: IOrderRepository, IRepository<Order> and orderunitofwork
+                    // match; IRepositoryReader does not.
+                    var dependencyName = parameter.ParameterType.Name.Split('`')[0];
                     // Each parameter produces at most one violation, naming one matching suffix
                     // even when several match.
                     var matchedSuffix = options.WriteDependencySuffixes.FirstOrDefault(

@@ -33,12 +33,13 @@ public sealed class ArchitectureRulesTests
                 ("handlers_return_error_or", typeof(Broken.PlaceOrderHandler).FullName),
                 ("request_names_follow_cqrs_conventions", typeof(Broken.PlaceOrder).FullName),
                 ("queries_do_not_depend_on_write_services", typeof(Broken.GetOrderHandler).FullName),
+                ("queries_do_not_depend_on_write_services", typeof(Broken.GetOrderHandler).FullName),
                 ("one_handler_per_request", typeof(IRequestHandler<Broken.GetOrderQuery, Results.ErrorOr<int>>).FullName)
             ],
             violations.Select(violation => (violation.Rule, (string?)violation.Subject)));
         Assert.Equal(
             $"More than one handler was found: {typeof(Broken.AnotherGetOrderHandler).FullName}, {typeof(Broken.GetOrderHandler).FullName}.",
-            violations[3].Message);
+            violations[4].Message);
     }
 
     [Fact]

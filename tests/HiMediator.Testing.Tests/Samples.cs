@@ -22,13 +22,15 @@ namespace HiMediator.Testing.Tests.Samples.Broken
 
     public interface IOrderRepository;
 
+    public interface IRepository<TEntity>;
+
     public sealed class PlaceOrderHandler : IRequestHandler<PlaceOrder, int>
     {
     }
 
     public sealed class GetOrderHandler : IRequestHandler<GetOrderQuery, ErrorOr<int>>
     {
-        public GetOrderHandler(IOrderRepository repository)
+        public GetOrderHandler(IOrderRepository repository, IRepository<int> orders)
         {
         }
     }
